@@ -30,8 +30,8 @@ public static class ImageUtil
         }
 
         // JPEG has no alpha; flattening onto white keeps transparent layers legible.
-        if (scaled.Format != System.Windows.Media.PixelFormats.Bgr24 &&
-            scaled.Format != System.Windows.Media.PixelFormats.Bgr32)
+        if (scaled.Format != PixelFormats.Bgr24 &&
+            scaled.Format != PixelFormats.Bgr32)
             scaled = Flatten(scaled);
 
         width = scaled.PixelWidth;
@@ -67,15 +67,15 @@ public static class ImageUtil
         using (DrawingContext dc = visual.RenderOpen())
         {
             var rect = new Rect(0, 0, src.PixelWidth, src.PixelHeight);
-            dc.DrawRectangle(System.Windows.Media.Brushes.White, null, rect);
+            dc.DrawRectangle(Brushes.White, null, rect);
             dc.DrawImage(src, rect);
         }
         var target = new RenderTargetBitmap(
             src.PixelWidth, src.PixelHeight, 96, 96,
-            System.Windows.Media.PixelFormats.Pbgra32);
+            PixelFormats.Pbgra32);
         target.Render(visual);
 
-        var converted = new FormatConvertedBitmap(target, System.Windows.Media.PixelFormats.Bgr24,
+        var converted = new FormatConvertedBitmap(target, PixelFormats.Bgr24,
             null, 0);
         converted.Freeze();
         return converted;
